@@ -248,4 +248,13 @@ namespace DataDisplayApp
         public string user_agent_used { get; set; }
         public List<BookData> data { get; set; }
     }
+
+    // 書籍資料模型類
+    public class BookData
+    {
+        public string title { get; set; }
+        public string link { get; set; }
+        public string author { get; set; }
+        public string price { get; set; }
+    }
 }
