@@ -82,6 +82,10 @@ namespace DataDisplayApp
                                     book.price
                                 );
                             }
+
+                            // 重新綁定表格，讓DataGrid依新的列產生欄位
+                            dataGrid.ItemsSource = null;
+                            dataGrid.ItemsSource = _dataTable.DefaultView;
                         
                             // 顯示成功信息
                             MessageBox.Show(
