@@ -20,7 +20,7 @@ namespace DataDisplayApp
 
         // 目標URL和API端點
         private const string TargetUrl = "https://www.lorvovel.com.tw/book/nnnn";
-        private const string ApiUrl = "http://10.10.20.188:8001/api/crawl";
+        private static readonly string ApiUrl = Environment.GetEnvironmentVariable("CRAWL_API_URL") ?? "http://10.10.20.188:8001/api/crawl";
 
         // MainWindow constructor initializes components and sets up data source
         public MainWindow()
