@@ -6,8 +6,6 @@ using System.Windows;
 using Microsoft.Win32;
 using System.Text.Json;
 using System.Collections.Generic;
-using System.Net.Http.Headers;
-using System.Text.Json.Serialization; // 新增匯入，用於解析JSON
 
 namespace DataDisplayApp
 {
